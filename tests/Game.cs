@@ -1,0 +1,68 @@
+using System;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using ConditionalConfigSync;
+using ParryRework;
+using UnityEngine;
+using Xunit;
+using ItemType = ItemDrop.ItemData.ItemType;
+
+namespace ParryRework.Tests
+{
+    /// <summary>
+    /// Loads the plug-in once for the whole run, with ConditionalConfigSync installed, since
+    /// Harmony patches are global to the process.
+    /// </summary>
+    public sealed class Game
+    {
+        public Game() => Chainloader.Load(typeof(ConditionalConfigSyncPlugin), typeof(ParryReworkPlugin));
+
+        public static ConfigFile Config => Chainloader.PluginInfos[ParryReworkPlugin.Guid].Instance.Config;
+    }
+
+    // One collection, so no two tests change settings at the same time.
+    [CollectionDefinition(Name)]
+    public sealed class PluginCollection : ICollectionFixture<Game>
+    {
+        public const string Name = "Plugin";
+    }
+
+    /// <summary>
+    /// Puts every setting back to its default after each test.
+    /// </summary>
+    [Collection(PluginCollection.Name)]
+    public abstract class PluginTest : IDisposable
+    {
+        public void Dispose()
+        {
+            foreach (ConfigDefinition key in Game.Config.Keys)
+                Game.Config[key].BoxedValue = Game.Config[key].DefaultValue;
+        }
+
+        // Changes a setting by its section and key, as a player would.
+        protected static void Set(string section, string key, object value) =>
+            Game.Config[new ConfigDefinition(section, key)].BoxedValue = value;
+
+        protected static ItemDrop.ItemData Item(string name, ItemType type, float parryBonus = 1f,
+            float adrenaline = 0f)
+        {
+            ItemDrop.ItemData item = new GameObject(name).AddComponent<ItemDrop>().m_itemData;
+            item.m_shared.m_itemType = type;
+            item.m_shared.m_timedBlockBonus = parryBonus;
+            item.m_shared.m_perfectBlockAdrenaline = adrenaline;
+            return item;
+        }
+
+        // An ObjectDB holding the items: awake, so it is the instance, or not yet.
+        protected static ObjectDB Database(bool awake, params ItemDrop.ItemData[] items)
+        {
+            var holder = new GameObject("ObjectDB");
+            holder.SetActive(false);
+            ObjectDB db = holder.AddComponent<ObjectDB>();
+            foreach (ItemDrop.ItemData item in items)
+                db.m_items.Add(item.m_dropPrefab);
+            holder.SetActive(awake);
+            return db;
+        }
+    }
+}
