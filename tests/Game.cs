@@ -15,7 +15,23 @@ namespace ParryRework.Tests
     /// </summary>
     public sealed class Game
     {
-        public Game() => Chainloader.Load(typeof(ConditionalConfigSyncPlugin), typeof(ParryReworkPlugin));
+        /// <summary>
+        /// The world and its spawn list are made first: CreatureTier reads the spawn lists once.
+        /// </summary>
+        public Game()
+        {
+            WorldGenerator.instance = new WorldGenerator();
+            SpawnSystemList spawns = new GameObject("SpawnSystemList").AddComponent<SpawnSystemList>();
+            Spawn(spawns, "Draugr", Heightmap.Biome.Swamp);
+            Spawn(spawns, "Wolf", Heightmap.Biome.Mountain);
+            Spawn(spawns, "Greyling", Heightmap.Biome.Plains | Heightmap.Biome.Meadows);
+            Spawn(spawns, "Fenring", Heightmap.Biome.Ocean | Heightmap.Biome.Plains);
+            Spawn(spawns, "Serpent", Heightmap.Biome.Ocean);
+            Chainloader.Load(typeof(ConditionalConfigSyncPlugin), typeof(ParryReworkPlugin));
+        }
+
+        private static void Spawn(SpawnSystemList spawns, string prefab, Heightmap.Biome biome) =>
+            spawns.m_spawners.Add(new SpawnSystem.SpawnData { m_prefab = new GameObject(prefab), m_biome = biome });
 
         public static ConfigFile Config => Chainloader.PluginInfos[ParryReworkPlugin.Guid].Instance.Config;
     }
@@ -44,9 +60,10 @@ namespace ParryRework.Tests
             Game.Config[new ConfigDefinition(section, key)].BoxedValue = value;
 
         protected static ItemDrop.ItemData Item(string name, ItemType type, float parryBonus = 1f,
-            float adrenaline = 0f)
+            float adrenaline = 0f, float blockPower = 0f)
         {
             ItemDrop.ItemData item = new GameObject(name).AddComponent<ItemDrop>().m_itemData;
+            item.m_shared.m_blockPower = blockPower;
             item.m_shared.m_itemType = type;
             item.m_shared.m_timedBlockBonus = parryBonus;
             item.m_shared.m_perfectBlockAdrenaline = adrenaline;

@@ -32,6 +32,8 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
+
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
     }
 
     // A position only: nothing here rotates or scales.

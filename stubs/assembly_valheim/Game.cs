@@ -72,8 +72,154 @@ public class SpawnSystemList : MonoBehaviour
     public List<SpawnSystem.SpawnData> m_spawners = new List<SpawnSystem.SpawnData>();
 }
 
+public class Skills
+{
+    public enum SkillType
+    {
+        None = 0,
+        Blocking = 6,
+    }
+
+    private readonly Dictionary<SkillType, float> levels = new Dictionary<SkillType, float>();
+
+    public float GetSkillLevel(SkillType skill) => levels.TryGetValue(skill, out float level) ? level : 0f;
+
+    public void CheatRaiseSkill(string name, float value)
+    {
+        SkillType skill = Enum.Parse<SkillType>(name, true);
+        levels[skill] = GetSkillLevel(skill) + value;
+    }
+}
+
+public class HitData
+{
+    public DamageTypes m_damage;
+    public Vector3 m_dir;
+    private Character m_attacker;
+
+    public struct DamageTypes
+    {
+        public float m_blunt;
+        public float m_slash;
+        public float m_pierce;
+
+        public void Modify(float multiplier)
+        {
+            m_blunt *= multiplier;
+            m_slash *= multiplier;
+            m_pierce *= multiplier;
+        }
+    }
+
+    public void SetAttacker(Character attacker) => m_attacker = attacker;
+
+    public Character GetAttacker() => m_attacker;
+
+    public float GetTotalBlockableDamage() => m_damage.m_blunt + m_damage.m_slash + m_damage.m_pierce;
+
+    // Every damage type here is blockable.
+    public float GetTotalDamage() => GetTotalBlockableDamage();
+
+    // Stops that much of the blockable damage, in proportion over its types.
+    public void BlockDamage(float damage)
+    {
+        float total = GetTotalBlockableDamage();
+        if (total > 0f)
+            m_damage.Modify(Math.Max(total - damage, 0f) / total);
+    }
+}
+
+/// <summary>
+/// While blocking, a hit goes through BlockAttack first; what is left comes off health.
+/// </summary>
 public class Character : MonoBehaviour
 {
+    // Health at the start.
+    private const float StartHealth = 100f;
+    // The highest skill level.
+    private const float MaxSkillLevel = 100f;
+
+    private float health = StartHealth;
+    private bool staggering;
+
+    public void Damage(HitData hit)
+    {
+        if (IsBlocking())
+            BlockAttack(hit, hit.GetAttacker());
+        health -= hit.GetTotalDamage();
+    }
+
+    protected virtual bool BlockAttack(HitData hit, Character attacker) => false;
+
+    public virtual bool IsBlocking() => false;
+
+    public void Stagger(Vector3 forceDirection) => staggering = true;
+
+    public bool IsStaggering() => staggering;
+
+    public float GetHealth() => health;
+
+    public virtual float GetSkillLevel(Skills.SkillType skill) => 0f;
+
+    public float GetSkillFactor(Skills.SkillType skill) => GetSkillLevel(skill) / MaxSkillLevel;
+
+    public virtual void UseStamina(float stamina)
+    {
+    }
+}
+
+/// <summary>
+/// Blocks with the current blocker while the block timer runs; the timer counts the seconds
+/// since the block was raised, -1 while it is down.
+/// </summary>
+public class Humanoid : Character
+{
+    // The game's block stamina drain.
+    private const float BlockStaminaDrain = 10f;
+    // The block timer while no block is raised.
+    private const float NoBlock = -1f;
+
+    public ItemDrop.ItemData m_leftItem;
+    public ItemDrop.ItemData m_rightItem;
+    public ItemDrop m_unarmedWeapon;
+    public float m_blockStaminaDrain = BlockStaminaDrain;
+    public float m_blockTimer = NoBlock;
+
+    public override bool IsBlocking() => m_blockTimer >= 0f;
+
+    public ItemDrop.ItemData GetCurrentBlocker() => m_leftItem ?? m_rightItem ?? m_unarmedWeapon?.m_itemData;
+
+    protected override bool BlockAttack(HitData hit, Character attacker)
+    {
+        ItemDrop.ItemData blocker = GetCurrentBlocker();
+        if (blocker == null)
+            return false;
+        hit.BlockDamage(blocker.GetBlockPower(GetSkillFactor(Skills.SkillType.Blocking)));
+        UseStamina(m_blockStaminaDrain);
+        return true;
+    }
+}
+
+public class Player : Humanoid
+{
+    // Stamina at the start.
+    private const float StartStamina = 100f;
+
+    private readonly Skills m_skills = new Skills();
+    private float m_stamina = StartStamina;
+    private float m_adrenaline;
+
+    public Skills GetSkills() => m_skills;
+
+    public override float GetSkillLevel(Skills.SkillType skill) => m_skills.GetSkillLevel(skill);
+
+    public float GetStamina() => m_stamina;
+
+    public override void UseStamina(float stamina) => m_stamina = Math.Max(m_stamina - stamina, 0f);
+
+    public void AddAdrenaline(float adrenaline) => m_adrenaline += adrenaline;
+
+    public float GetAdrenaline() => m_adrenaline;
 }
 
 public class ItemDrop : MonoBehaviour
@@ -84,9 +230,16 @@ public class ItemDrop : MonoBehaviour
 
     public class ItemData
     {
+        // The share of block power that full Block skill adds.
+        private const float SkillBlockBonus = 0.5f;
+
         public SharedData m_shared = new SharedData();
         public GameObject m_dropPrefab;
 
+        public float GetBaseBlockPower() => m_shared.m_blockPower;
+
+        // Block skill adds up to half again.
+        public float GetBlockPower(float skillFactor) => GetBaseBlockPower() * (1f + skillFactor * SkillBlockBonus);
         public bool IsWeapon() =>
             m_shared.m_itemType == ItemType.OneHandedWeapon || m_shared.m_itemType == ItemType.Bow
             || m_shared.m_itemType == ItemType.TwoHandedWeapon || m_shared.m_itemType == ItemType.Torch
@@ -110,6 +263,7 @@ public class ItemDrop : MonoBehaviour
             public float m_movementModifier;
             public float m_timedBlockBonus = 1.5f;
             public float m_perfectBlockAdrenaline;
+            public float m_blockPower;
         }
     }
 }
