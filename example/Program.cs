@@ -14,6 +14,8 @@ internal static class Program
     // Seconds since the block was raised: inside and outside the default parry window.
     private const float EarlyBlock = 0.1f;
     private const float LateBlock = 0.5f;
+    // A bronze chest piece's armor.
+    private const float ChestArmor = 8f;
 
     private static void Main()
     {
@@ -48,6 +50,14 @@ internal static class Program
         Hit("Round shield parry, Mountain Wolf", round, EarlyBlock, "Wolf", damage: 30f);
         Hit("Round shield late block, Draugr", round, LateBlock, "Draugr", damage: 30f);
         Hit("Tower shield block, 120 damage", tower, LateBlock, "Draugr", damage: 120f);
+
+        // A player's armor: a chest piece, and a round shield raised on top.
+        Player guard = new GameObject("Player").AddComponent<Player>();
+        guard.m_chestItem = new ItemDrop.ItemData { m_shared = { m_itemType = ItemType.Chest, m_armor = ChestArmor } };
+        guard.m_leftItem = round;
+        Console.Write($"Armor {guard.GetBodyArmor()} before blocking, ");
+        guard.m_blockTimer = EarlyBlock;
+        Console.WriteLine($"{guard.GetBodyArmor()} while blocking with the round shield");
     }
 
     // A fresh player blocks one blunt hit from a new creature through the game's Character.Damage.

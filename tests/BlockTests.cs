@@ -17,6 +17,13 @@ namespace ParryRework.Tests
         private const float Bonus = 2f;
         private const float Adrenaline = 7f;
 
+        // Block armor off, so each hit shows the block alone.
+        public BlockTests()
+        {
+            Set("Shields", "ArmorWhileBlocking", false);
+            Set("Weapons", "ArmorWhileBlocking", false);
+        }
+
         private static ItemDrop.ItemData Round() =>
             Item("ShieldWood", ItemType.Shield, Bonus, Adrenaline, Power);
 

@@ -113,6 +113,22 @@ public class HitData
 
     public void SetAttacker(Character attacker) => m_attacker = attacker;
 
+    public void ApplyArmor(float ac)
+    {
+        m_damage.m_blunt = ApplyArmor(m_damage.m_blunt, ac);
+        m_damage.m_slash = ApplyArmor(m_damage.m_slash, ac);
+        m_damage.m_pierce = ApplyArmor(m_damage.m_pierce, ac);
+    }
+
+    // Damage less armor while the armor is under half the damage, else damage squared over four
+    // times the armor.
+    public static float ApplyArmor(float dmg, float ac)
+    {
+        if (dmg <= 0f)
+            return dmg;
+        return ac < dmg / 2f ? dmg - ac : dmg * dmg / (ac * 4f);
+    }
+
     public Character GetAttacker() => m_attacker;
 
     public float GetTotalBlockableDamage() => m_damage.m_blunt + m_damage.m_slash + m_damage.m_pierce;
@@ -130,7 +146,8 @@ public class HitData
 }
 
 /// <summary>
-/// While blocking, a hit goes through BlockAttack first; what is left comes off health.
+/// While blocking, a hit goes through BlockAttack first; armor takes its share of what is left,
+/// and the rest comes off health.
 /// </summary>
 public class Character : MonoBehaviour
 {
@@ -146,8 +163,11 @@ public class Character : MonoBehaviour
     {
         if (IsBlocking())
             BlockAttack(hit, hit.GetAttacker());
+        hit.ApplyArmor(GetBodyArmor());
         health -= hit.GetTotalDamage();
     }
+
+    public virtual float GetBodyArmor() => 0f;
 
     protected virtual bool BlockAttack(HitData hit, Character attacker) => false;
 
@@ -181,6 +201,7 @@ public class Humanoid : Character
 
     public ItemDrop.ItemData m_leftItem;
     public ItemDrop.ItemData m_rightItem;
+    public ItemDrop.ItemData m_chestItem;
     public ItemDrop m_unarmedWeapon;
     public float m_blockStaminaDrain = BlockStaminaDrain;
     public float m_blockTimer = NoBlock;
@@ -220,6 +241,9 @@ public class Player : Humanoid
     public void AddAdrenaline(float adrenaline) => m_adrenaline += adrenaline;
 
     public float GetAdrenaline() => m_adrenaline;
+
+    // The armor the player wears.
+    public override float GetBodyArmor() => m_chestItem != null ? m_chestItem.m_shared.m_armor : 0f;
 }
 
 public class ItemDrop : MonoBehaviour
@@ -252,6 +276,7 @@ public class ItemDrop : MonoBehaviour
             OneHandedWeapon = 3,
             Bow = 4,
             Shield = 5,
+            Chest = 7,
             TwoHandedWeapon = 14,
             Torch = 15,
             TwoHandedWeaponLeft = 22,
@@ -264,6 +289,7 @@ public class ItemDrop : MonoBehaviour
             public float m_timedBlockBonus = 1.5f;
             public float m_perfectBlockAdrenaline;
             public float m_blockPower;
+            public float m_armor;
         }
     }
 }
