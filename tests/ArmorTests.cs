@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 using ItemType = ItemDrop.ItemData.ItemType;
 
@@ -7,16 +6,10 @@ namespace ParryRework.Tests
     public class ArmorTests : PluginTest
     {
         private const float Power = 20f;
-        private const float Blocking = 0.1f;
         private const float NotBlocking = -1f;
 
-        private static float Armor(ItemDrop.ItemData blocker, float blockTimer = Blocking)
-        {
-            Player player = new GameObject("Player").AddComponent<Player>();
-            player.m_rightItem = blocker;
-            player.m_blockTimer = blockTimer;
-            return player.GetBodyArmor();
-        }
+        private static float Armor(ItemDrop.ItemData blocker, float blockTimer = InWindow) =>
+            Blocking(blocker, blockTimer).GetBodyArmor();
 
         [Theory]
         [InlineData("Shields", "ShieldWood", ItemType.Shield)]

@@ -9,7 +9,6 @@ namespace ParryRework.Tests
     public class BlockTests : PluginTest
     {
         private const float Full = 100f;
-        private const float InWindow = 0.1f;
         private const float Late = 0.2f;
         private const float Blow = 50f;
         private const float Power = 20f;
@@ -29,23 +28,6 @@ namespace ParryRework.Tests
 
         private static ItemDrop.ItemData Tower() =>
             Item("ShieldWoodTower", ItemType.Shield, adrenaline: Adrenaline, blockPower: TowerPower);
-
-        // A player blocking with the item in the left hand since blockTimer seconds.
-        private static Player Blocking(ItemDrop.ItemData blocker, float blockTimer = InWindow, float skill = 0f)
-        {
-            Player player = new GameObject("Player").AddComponent<Player>();
-            player.m_leftItem = blocker;
-            player.m_blockTimer = blockTimer;
-            player.GetSkills().CheatRaiseSkill("Blocking", skill);
-            return player;
-        }
-
-        private static Character Creature(string prefab, Vector3 at = default)
-        {
-            Character creature = new GameObject(prefab + "(Clone)").AddComponent<Character>();
-            creature.transform.position = at;
-            return creature;
-        }
 
         // A blunt blow from the attacker, through the game's Character.Damage.
         private static Player Strike(Player player, float damage = Blow, Character attacker = null)
@@ -140,10 +122,9 @@ namespace ParryRework.Tests
         {
             Character first = Creature("Draugr"), second = Creature("Draugr"), third = Creature("Draugr");
             Strike(Blocking(Round(), skill: 35f), attacker: first);
-            Set("Parry", "StaggerBlockSkill", "Swamp=40");
+            Set("Parry", "StaggerBlockSkill", "Swamp=40,Meadows=10");
             Strike(Blocking(Round(), skill: 35f), attacker: second);
             Set("Parry", "CreatureBiomes", "Draugr=Meadows");
-            Set("Parry", "StaggerBlockSkill", "Swamp=40,Meadows=10");
             Strike(Blocking(Round(), skill: 35f), attacker: third);
             Assert.Equal((true, false, true), (first.IsStaggering(), second.IsStaggering(), third.IsStaggering()));
         }
@@ -176,12 +157,7 @@ namespace ParryRework.Tests
         // Standing in the Mountain ring of the stand-in world.
         private static readonly Vector3 Mountain = new Vector3(3500f, 0f, 0f);
 
-        private static int Needed(string prefab)
-        {
-            Character creature = new GameObject(prefab + "(Clone)").AddComponent<Character>();
-            creature.transform.position = Mountain;
-            return CreatureTier.RequiredLevel(creature);
-        }
+        private static int Needed(string prefab) => CreatureTier.RequiredLevel(Creature(prefab, Mountain));
 
         [Fact]
         public void OverrideBeatsSpawnListBeatsStandingBiome()

@@ -49,6 +49,9 @@ namespace ParryRework.Tests
     [Collection(PluginCollection.Name)]
     public abstract class PluginTest : IDisposable
     {
+        // Seconds since the block was raised, inside the default parry window.
+        protected const float InWindow = 0.1f;
+
         public void Dispose()
         {
             foreach (ConfigDefinition key in Game.Config.Keys)
@@ -68,6 +71,23 @@ namespace ParryRework.Tests
             item.m_shared.m_timedBlockBonus = parryBonus;
             item.m_shared.m_perfectBlockAdrenaline = adrenaline;
             return item;
+        }
+
+        // A player blocking with the item in the left hand since blockTimer seconds.
+        protected static Player Blocking(ItemDrop.ItemData blocker, float blockTimer = InWindow, float skill = 0f)
+        {
+            Player player = new GameObject("Player").AddComponent<Player>();
+            player.m_leftItem = blocker;
+            player.m_blockTimer = blockTimer;
+            player.GetSkills().CheatRaiseSkill("Blocking", skill);
+            return player;
+        }
+
+        protected static Character Creature(string prefab, Vector3 at = default)
+        {
+            Character creature = new GameObject(prefab + "(Clone)").AddComponent<Character>();
+            creature.transform.position = at;
+            return creature;
         }
 
         // An ObjectDB holding the items: awake, so it is the instance, or not yet.
