@@ -50,6 +50,7 @@ namespace ParryRework.Tests
         [Fact]
         public void ParryNegatesDamage()
         {
+            Assert.Equal(Full, Strike(Blocking(Round())).GetHealth());
             Set("Parry", "ParryNegatesDamage", false);
             Assert.Equal(Full - Blow + Power * Bonus, Strike(Blocking(Round())).GetHealth());
         }

@@ -113,6 +113,8 @@ public class HitData
 
     public void SetAttacker(Character attacker) => m_attacker = attacker;
 
+    public Character GetAttacker() => m_attacker;
+
     public void ApplyArmor(float ac)
     {
         m_damage.m_blunt = ApplyArmor(m_damage.m_blunt, ac);
@@ -128,8 +130,6 @@ public class HitData
             return dmg;
         return ac < dmg / 2f ? dmg - ac : dmg * dmg / (ac * 4f);
     }
-
-    public Character GetAttacker() => m_attacker;
 
     public float GetTotalBlockableDamage() => m_damage.m_blunt + m_damage.m_slash + m_damage.m_pierce;
 
