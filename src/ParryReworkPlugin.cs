@@ -81,15 +81,13 @@ namespace ParryRework
             {
                 // Looked up on first read rather than in Awake, and the answer is kept for the
                 // rest of the session.
-                bool? loaded = treasureMaps;
-                if (!loaded.HasValue)
+                if (!treasureMaps.HasValue)
                 {
                     // Only the GUID is checked, not the plugin's version.
-                    loaded = Chainloader.PluginInfos.ContainsKey(TreasureMapsGuid);
-                    treasureMaps = loaded;
+                    treasureMaps = Chainloader.PluginInfos.ContainsKey(TreasureMapsGuid);
                 }
 
-                return loaded.Value;
+                return treasureMaps.Value;
             }
         }
         // The lock toggle ConditionalConfigSync uses; when on, only server
