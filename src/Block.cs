@@ -8,8 +8,6 @@ namespace ParryRework
     /// </summary>
     internal static class Block
     {
-        // A parry bonus above this lets a blocker parry on its own.
-        private const float NoParryBonus = 1f;
         // The block timer is below this while no block is timed.
         private const float TimerStart = 0f;
         // What is left of a hit that is stopped in full.
@@ -28,7 +26,7 @@ namespace ParryRework
             bool fists = player.m_unarmedWeapon != null && blocker == player.m_unarmedWeapon.m_itemData;
             bool parry = player.m_blockTimer >= TimerStart
                 && player.m_blockTimer < ParryReworkPlugin.ParryWindow.Value
-                && (shared.m_timedBlockBonus > NoParryBonus || ParryReworkPlugin.AnyBlockerCanParry.Value)
+                && (shared.m_timedBlockBonus > Shields.NoParryBonus || ParryReworkPlugin.AnyBlockerCanParry.Value)
                 && (!fists || ParryReworkPlugin.FistsCanParry.Value);
 
             // A parry multiplies the block power by the blocker's parry bonus.

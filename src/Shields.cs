@@ -13,7 +13,7 @@ namespace ParryRework
         // reads them as fractions.
         private const float Percent = 100f;
         // The parry bonus a shield gets when its own bonus is removed.
-        private const float NoParryBonus = 1f;
+        internal const float NoParryBonus = 1f;
         // The names that mark the two named shield types, everything else is round.
         private const string TowerName = "tower";
         private const string BucklerName = "buckler";
